@@ -291,7 +291,8 @@ namespace VioletSpace21Deluxe
             // The pattern is anchored at line start (Multiline), so a commented-out '# key = ...'
             // line does not match, and the key 'Enabled' does not match a 'ModEnabled' line. If
             // the key occurs in more than one section, only the first occurrence is ever seen.
-            string pattern = @"^\s*" + Regex.Escape(key) + @"\s*=.*$";
+            // Only spaces and tabs may lead, so a match never starts on a blank line above the key.
+            string pattern = @"^[ \t]*" + Regex.Escape(key) + @"\s*=.*$";
             Regex regex = new Regex(pattern, RegexOptions.Multiline);
             string targetLine = $"{key} = {expectedValue}";
 
