@@ -1,4 +1,6 @@
-using TMPro;
+using System;
+using System.Collections;
+using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -94,6 +96,19 @@ namespace VioletSpace21Deluxe.Tests
             material.SetTexture("_EmissionMap", new Texture2D(2, 2, TextureFormat.RGBA32, false));
             ApplyLampEmissionMaterial(material);
             Assert.Equal(ColorPurpleGlow * 3f, material.GetColor("_EmissionColor"));
+        }
+
+        [Fact]
+        public void ABrokenMusicFileLoadsNoClip()
+        {
+            string broken = Path.Combine(Root, "broken.ogg");
+            File.WriteAllText(broken, "not audio");
+            AudioClip loaded = null;
+            var routine = (IEnumerator)Call("LoadAudioClipWebRequest", broken, new Action<AudioClip>(clip => loaded = clip));
+            Assert.True(routine.MoveNext());
+            WaitFor(() => ((AsyncOperation)routine.Current).isDone);
+            Assert.False(routine.MoveNext());
+            Assert.Null(loaded);
         }
     }
 }

@@ -21,24 +21,6 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => EngineLoop.Active<T>().ToArray();
 
         public static T FindAnyObjectByType<T>() where T : Object => EngineLoop.Active<T>().FirstOrDefault();
-
-        /// <summary>Takes a game object and its children out of the scene, or a component off its object.</summary>
-        public static void Destroy(Object obj)
-        {
-            if (obj is GameObject go)
-            {
-                foreach (var child in go.transform.children.ToList())
-                {
-                    Destroy(child.gameObject);
-                }
-                go.transform.SetParent(null);
-                EngineLoop.objects.Remove(go);
-            }
-            else if (obj is Component component)
-            {
-                component.gameObject.components.Remove(component);
-            }
-        }
     }
 
     public sealed class GameObject : Object
