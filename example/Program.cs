@@ -7,7 +7,6 @@ using HarmonyLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using VioletSpace21Deluxe;
 
 namespace VioletSpace21Deluxe.Example
 {

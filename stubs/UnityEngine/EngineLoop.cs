@@ -22,7 +22,9 @@ namespace UnityEngine
         /// </summary>
         public static void Run(float seconds)
         {
-            for (int frame = 0; frame < Math.Ceiling(seconds / FrameTime - 0.001f); frame++)
+            // The small margin keeps float error from adding a frame: 0.6 s is 30 frames.
+            int frames = (int)Math.Ceiling(seconds / FrameTime - 0.001f);
+            for (int frame = 0; frame < frames; frame++)
             {
                 Time.deltaTime = FrameTime;
                 List<MonoBehaviour> behaviours = Active<MonoBehaviour>();
