@@ -34,12 +34,11 @@ namespace VioletSpace21Deluxe.Tests
 
         static GameTest()
         {
+            Directory.CreateDirectory(Path.Combine(PluginFolder, "configs"));
             foreach (string file in new[] { "logo.png", "main-menu.ogg", "lobby-menu.ogg" })
             {
-                Directory.CreateDirectory(PluginFolder);
                 File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(PluginFolder, file));
             }
-            Directory.CreateDirectory(Path.Combine(PluginFolder, "configs"));
             foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "configs")))
             {
                 File.Copy(file, Path.Combine(PluginFolder, "configs", Path.GetFileName(file)));

@@ -1,5 +1,5 @@
 // Stand-in for the loader's cfg files: entries bound by section and key, read from the file on
-// disk when bound and again on Reload. Nothing is written back.
+// disk when the file is made and again on Reload. Nothing is written back.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,22 +11,27 @@ namespace BepInEx.Configuration
     {
         private readonly string path;
         private readonly List<ConfigEntryBase> entries = new List<ConfigEntryBase>();
+        private Dictionary<(string, string), string> values;
 
-        public ConfigFile(string configPath, bool saveOnInit) => path = configPath;
+        public ConfigFile(string configPath, bool saveOnInit)
+        {
+            path = configPath;
+            values = Read();
+        }
 
-        /// <summary>An entry holding the file's value for the key, or the default where the file has none.</summary>
+        /// <summary>An entry holding the value that the file had for the key when last read, or the default.</summary>
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue)
         {
             var entry = new ConfigEntry<T> { Section = section, Key = key, Value = defaultValue };
             entries.Add(entry);
-            if (Read().TryGetValue((section, key), out string text)) entry.SetSerializedValue(text);
+            if (values.TryGetValue((section, key), out string text)) entry.SetSerializedValue(text);
             return entry;
         }
 
         /// <summary>Sets every bound entry that the file on disk holds to the value there.</summary>
         public void Reload()
         {
-            Dictionary<(string, string), string> values = Read();
+            values = Read();
             foreach (ConfigEntryBase entry in entries)
             {
                 if (values.TryGetValue((entry.Section, entry.Key), out string text)) entry.SetSerializedValue(text);
@@ -36,7 +41,7 @@ namespace BepInEx.Configuration
         /// <summary>'key = value' lines under their [section]; '#' starts a comment. A missing file holds nothing.</summary>
         private Dictionary<(string, string), string> Read()
         {
-            var values = new Dictionary<(string, string), string>();
+            var read = new Dictionary<(string, string), string>();
             string section = "";
             foreach (string raw in File.Exists(path) ? File.ReadAllLines(path) : new string[0])
             {
@@ -48,10 +53,10 @@ namespace BepInEx.Configuration
                 }
                 else if (!line.StartsWith("#") && equals > 0)
                 {
-                    values[(section, line.Substring(0, equals).Trim())] = line.Substring(equals + 1).Trim();
+                    read[(section, line.Substring(0, equals).Trim())] = line.Substring(equals + 1).Trim();
                 }
             }
-            return values;
+            return read;
         }
     }
 
