@@ -113,9 +113,9 @@ namespace VioletSpace21Deluxe
 
             if (mb != null && c != null)
             {
-                // Color.black is (0,0,0,1), so only alpha changes. For example, (0.6,0.2,0.8,1)
-                // becomes (0.6,0.2,0.8,1.5).
-                Color normalColor = c.color + Color.black * 0.5f;
+                // Halfway to black, so the idle button is darker than the hover tint. For example,
+                // (0.6,0.2,0.8,1) becomes (0.3,0.1,0.4,1).
+                Color normalColor = Color.Lerp(c.color, Color.black, 0.5f);
                 mb.colorNormal = normalColor;
                 mb.colorHover = c.color;
                 // This adds 0.95 to every channel. For example, (0.6,0.2,0.8,1) becomes

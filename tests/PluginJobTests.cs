@@ -67,8 +67,8 @@ namespace VioletSpace21Deluxe.Tests
             Assert.Equal(ColorButtonHover, image.material.GetColor("_Color"));
             Assert.Equal(default, shared.GetColor("_Color"));
 
-            // Normal adds half of black, which is only alpha; click adds 0.95 to every channel.
-            AssertColor(new Color(0.6f, 0.2f, 0.8f, 1.5f), button.colorNormal);
+            // Normal is halfway to black, darker than hover; click adds 0.95 to every channel.
+            AssertColor(new Color(0.3f, 0.1f, 0.4f, 1f), button.colorNormal);
             AssertColor(new Color(0.6f, 0.2f, 0.8f, 1f), button.colorHover);
             AssertColor(new Color(1.55f, 1.15f, 1.75f, 1.95f), button.colorClick);
             Assert.Equal(button.colorNormal, label.color);
