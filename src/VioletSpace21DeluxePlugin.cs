@@ -887,8 +887,9 @@ namespace VioletSpace21Deluxe
                     bool triggered = false;
                     if (File.Exists(mainMenuPath))
                     {
-                        // The continuation ignores faulted tasks and null results, which leaves
-                        // any clip from the other loader in place.
+                        // The continuation runs on the main thread, where the engine's APIs may be
+                        // called. It ignores faulted tasks and null results, which leaves any clip
+                        // from the other loader in place.
                         var task = (System.Threading.Tasks.Task<AudioClip>)method.Invoke(null, new object[] { mainMenuPath });
                         task.ContinueWith(t =>
                         {
@@ -898,7 +899,7 @@ namespace VioletSpace21Deluxe
                                 Log.LogInfo("Successfully loaded main-menu.ogg via loaforcsSoundAPI!");
                                 EnforceMenuMusic();
                             }
-                        });
+                        }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
                         triggered = true;
                     }
 
@@ -913,7 +914,7 @@ namespace VioletSpace21Deluxe
                                 Log.LogInfo("Successfully loaded lobby-menu.ogg via loaforcsSoundAPI!");
                                 EnforceMenuMusic();
                             }
-                        });
+                        }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
                         triggered = true;
                     }
                     return triggered;

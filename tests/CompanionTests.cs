@@ -1,5 +1,4 @@
 using System.IO;
-using System.Threading;
 using BepInEx;
 using HarmonyLib;
 using UnityEngine.SceneManagement;
@@ -84,10 +83,7 @@ namespace VioletSpace21Deluxe.Tests
 
             var before = MainMenuClip;
             Assert.True((bool)Call("TryLoadViaSoundAPI", Path.Combine(PluginFolder, "main-menu.ogg"), missing));
-            for (int i = 0; i < 500 && MainMenuClip == before; i++)
-            {
-                Thread.Sleep(10);
-            }
+            WaitFor(() => MainMenuClip != before);
             Assert.NotSame(before, MainMenuClip);
             Assert.Equal(("main-menu", 1f), (MainMenuClip.name, MainMenuClip.length));
         }

@@ -52,8 +52,9 @@ namespace VioletSpace21Deluxe.Tests
             Chainloader.Load(PluginFolder, typeof(loaforcsSoundAPI.SoundAPI), typeof(RepoHUDTweaks.Plugin),
                 typeof(ShaderEdit.Plugin), typeof(Omniscye.SnowEverywhere.SnowEverywhere), typeof(VioletSpace21DeluxePlugin));
             WaitFor(() => VioletSpace21DeluxePlugin.MainMenuClip != null && VioletSpace21DeluxePlugin.LobbyMenuClip != null);
-            // Both loaders assign the clips; the sound companion's may land a moment later.
+            // Both loaders assign the clips; the sound companion's may land a moment later, in a frame.
             Thread.Sleep(300);
+            EngineLoop.Run(EngineLoop.FrameTime);
 
             // Serialized fields are in place before Awake, so the run is set up on an inactive object.
             var runObject = new GameObject("Run Manager");
