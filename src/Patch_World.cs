@@ -64,9 +64,7 @@ namespace VioletSpace21Deluxe
             {
                 foreach (TruckHalloweenLighting.LightColor lc in __instance.lightColors)
                 {
-                    // The object cast makes this a plain reference null check, bypassing any
-                    // overloaded equality on LightColor.
-                    if ((object)lc != null)
+                    if (lc != null)
                     {
                         // Sets both the stored entry color and, when present, the live Light.
                         lc.color = VioletSpace21DeluxePlugin.ColorPurpleLight;
