@@ -1112,9 +1112,9 @@ namespace VioletSpace21Deluxe
 
             // 4. Scan all Semi Lasers in scene
             SemiLaser[] lasers = UnityEngine.Object.FindObjectsByType<SemiLaser>(FindObjectsSortMode.None);
-            foreach (var lr in lasers)
+            foreach (var laser in lasers)
             {
-                if (lr != null) ProcessSemiLaser(lr);
+                if (laser != null) ProcessSemiLaser(laser);
             }
 
             // 5. Scan all Unity Lights in scene
@@ -1217,9 +1217,8 @@ namespace VioletSpace21Deluxe
         /// </summary>
         public static void ConfigureMenuAtmosphere()
         {
-            // Despite its name, isMainMenu is also true in the lobby menu.
-            bool isMainMenu = SemiFunc.IsMainMenu() || SemiFunc.RunIsLobbyMenu();
-            if (!isMainMenu) return;
+            bool isMainOrLobbyMenu = SemiFunc.IsMainMenu() || SemiFunc.RunIsLobbyMenu();
+            if (!isMainOrLobbyMenu) return;
 
             // Override RenderSettings ambient & fog
             RenderSettings.ambientLight = ColorAmbientNight;
