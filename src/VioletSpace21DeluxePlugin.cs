@@ -511,8 +511,7 @@ namespace VioletSpace21Deluxe
         {
             try
             {
-                var cfgField = Traverse.Create(type).Field(fieldName).GetValue();
-                SetConfigEntryBoxed(cfgField, value);
+                SetConfigEntryBoxed(Traverse.Create(type).Field(fieldName).GetValue(), value);
             }
             catch { }
         }
@@ -821,8 +820,7 @@ namespace VioletSpace21Deluxe
             {
                 // Failures here are logged, including a SoundAPI method with a different
                 // signature, and the fallback below still runs.
-                bool soundApiSuccess = TryLoadViaSoundAPI(mainMenuPath, lobbyMenuPath);
-                if (soundApiSuccess)
+                if (TryLoadViaSoundAPI(mainMenuPath, lobbyMenuPath))
                 {
                     Log.LogInfo("Successfully triggered asynchronous loads through loaforcsSoundAPI.");
                 }
@@ -1295,8 +1293,7 @@ namespace VioletSpace21Deluxe
             Traverse.Create(typeof(MenuSelectionBox)).Field("colorIdleDefault").SetValue(ColorButtonIdle);
             Traverse.Create(typeof(MenuSelectionBox)).Field("colorMovingDefault").SetValue(ColorButtonHover);
 
-            Traverse trBox = Traverse.Create(box);
-            trBox.Field<Color>("flashColor").Value = ColorButtonFlash;
+            Traverse.Create(box).Field<Color>("flashColor").Value = ColorButtonFlash;
 
             RawImage rawImg = box.GetComponentInChildren<RawImage>() ??
                               Traverse.Create(box).Field<RawImage>("rawImage").Value;
