@@ -98,13 +98,13 @@ namespace VioletSpace21Deluxe
             SceneManager.sceneLoaded += OnSceneLoaded;
             SceneManager.activeSceneChanged += OnActiveSceneChanged;
 
-            // 1. Initialize loaded music dynamically (waiting for references initialization)
+            // Initialize loaded music dynamically (waiting for references initialization)
             LoadCustomMusic();
 
-            // 2. Initialize embedded custom title logo texture
+            // Initialize the custom title logo texture from logo.png
             LoadCustomLogo();
 
-            // 3. Apply Harmony Patches safely
+            // Apply Harmony Patches safely
             ApplyHarmonyPatchesSafely();
 
             Log.LogInfo($"{PLUGIN_NAME} successfully initialized!");
@@ -138,7 +138,7 @@ namespace VioletSpace21Deluxe
                 }
                 else
                 {
-                    // Fallback 1: check plugin root directory
+                    // Fallback: check plugin root directory
                     configFiles = Directory.GetFiles(pluginDir, "*.cfg");
                     // configFiles keeps pointing at the root copies, so the sync below reads from
                     // there even after the configs folder has been filled.
@@ -176,13 +176,13 @@ namespace VioletSpace21Deluxe
                         // SyncConfigValues change.
                         if (!File.Exists(destPath))
                         {
-                            // Standard provisioning: copy missing config template
+                            // Copy missing config template
                             File.Copy(srcPath, destPath, true);
                             Log.LogInfo($"[ConfigSync] Seeded missing config: {fileName} -> {destPath}");
                         }
                         else
                         {
-                            // Reactive sync: Parse target config text and synchronize custom values natively on startup
+                            // Parse target config text and synchronize custom values natively on startup
                             SyncConfigValues(destPath, fileName);
                         }
                     }
@@ -538,7 +538,6 @@ namespace VioletSpace21Deluxe
         {
             Harmony harmony = new Harmony(PLUGIN_GUID);
 
-            // Safe dynamic reflection processing
             Type[] patchTypes = new Type[]
             {
                 typeof(Patch_RunManager_Awake),
@@ -581,7 +580,7 @@ namespace VioletSpace21Deluxe
         /// </summary>
         private void Update()
         {
-            // 1. Periodic UI and TextMeshPro discovery (scans scene text for default colors and applies violet theme)
+            // Periodic UI and TextMeshPro discovery (scans scene text for default colors and applies violet theme)
             _uiScanTimer += Time.deltaTime;
             if (_uiScanTimer >= 0.2f)
             {
@@ -590,7 +589,7 @@ namespace VioletSpace21Deluxe
                 ApplyCustomLogo();
             }
 
-            // 2. Periodic 3D scene lights discovery & atmosphere override (light & emission recoloring)
+            // Periodic 3D scene lights discovery & atmosphere override (light & emission recoloring)
             _lightScanTimer += Time.deltaTime;
             if (_lightScanTimer >= 0.6f)
             {
@@ -780,7 +779,7 @@ namespace VioletSpace21Deluxe
             string musicLobbyPath = Path.Combine(musicDir, "lobby-menu.ogg");
             string replacerJsonPath = Path.Combine(replacersDir, "menu_music.json");
 
-            // Proactively ensure folder structures exist and are filled (Auto-heal folder contents)
+            // Proactively ensure folder structures exist and are filled
             try
             {
                 if (!Directory.Exists(musicDir)) Directory.CreateDirectory(musicDir);
